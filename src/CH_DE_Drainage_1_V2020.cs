@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
 
@@ -89,6 +90,7 @@ namespace Subassembly
 				}
 				catch (Exception)
 				{
+					throw;
 				}
 			}
 
@@ -107,7 +109,7 @@ namespace Subassembly
 					if (compilerResults.Errors.HasErrors)
 					{
 						// Compiler warnings alone do not stop the build; only errors throw here.
-						throw new ApplicationException("Failed to compile assembly from source!" + compilerResults.Errors.ToString());
+						throw new ApplicationException("Failed to compile assembly from source!" + string.Join(Environment.NewLine, compilerResults.Errors.Cast<System.CodeDom.Compiler.CompilerError>()));
 					}
 				}
 				finally

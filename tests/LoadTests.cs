@@ -84,6 +84,7 @@ namespace Tests
 			var load = Load();
 			Assert.NotEqual(0, load.ExitCode);
 			Assert.Contains("Failed to compile assembly from source!", load.Output);
+			Assert.Contains("error CS1525", load.Output);
 		}
 	}
 }
